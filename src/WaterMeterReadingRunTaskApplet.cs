@@ -312,7 +312,7 @@ namespace Welririx.MeterManagement.Water
             {
                 // Falls back to the posted value when the checkbox is not in the control tree, for
                 // example during a callback.
-                useImportedRoutes = (bool)GetControlValContaining(m_USEIMPORTEDROUTES);
+                useImportedRoutes = (bool)GetControlValueContaining(m_USEIMPORTEDROUTES);
             }
             
             // The cycle, route, days and formula controls only apply when imported routes are not
@@ -649,7 +649,7 @@ namespace Welririx.MeterManagement.Water
                 taskConfig.BillingCycleDays = Converter.CastToInt(GetControlValueContaining(m_DAYS));
                 // The formula box holds a display name, so it is turned back into a handler key.
                 // If no handler matches, the key is 0.
-                taskConfig.FormulaEventHandlerKey = GetHandlerKey(Converter.CastToString(GetControlValContaining(GetDecoratedName(m_FORMULA))));
+                taskConfig.FormulaEventHandlerKey = GetHandlerKey(Converter.CastToString(GetControlValueContaining(GetDecoratedName(m_FORMULA))));
 
                 //if checkbox 'Use Routes imported in last 24 hrs' is checked, ignore sending other hidden values.
                 if (taskConfig.UseRoutesImportedLast24Hrs == true)
@@ -817,7 +817,6 @@ namespace Welririx.MeterManagement.Water
                 condFormulaKey = GetHandlerKey(condFormula);
             }
 
-            // The two calls differ in their argument lists; the second passes no date argument.
             if (condFormulaKey != 0)
             {
                 result = CallChildApplet(
@@ -842,6 +841,7 @@ namespace Welririx.MeterManagement.Water
                 "Welririx.MeterManagement.Water.WaterMeterAnalysis",
                 "ConditionalMeterSelectionFormula",
                 0,//conditional formula eventhandlerKey should be null 
+                0, //system.DateTime should be sent
                 "Select a formula",
                 0,
                 0,

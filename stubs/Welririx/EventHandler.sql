@@ -1,0 +1,1 @@
+CREATE TABLE EventHandler (HandlerKey INTEGER PRIMARY KEY, HandlerDisplayName TEXT NOT NULL);
