@@ -161,7 +161,7 @@ namespace Welririx.MeterManagement.Water
             result += PopulateCompareOptionsDropDown();
 
             //Set control values from the task configuration
-            result = SetControlValues();
+            result += SetControlValues();
             return result;
         }
         #endregion
