@@ -753,7 +753,7 @@ namespace Welririx.MeterManagement.Water
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(WaterMeterReadingsBatchConfig));
                 StringBuilder stringToBeReturned = new StringBuilder();
-                StringWriter stringReader = new StringWriter(stringToBeReturned);
+                StringWriter stringWriter = new StringWriter(stringToBeReturned);
 
                 Result results = Result.Success;
                 WaterMeterReadingsBatchConfig taskConfig = (WaterMeterReadingsBatchConfig)GetStateValue("taskConfig");
@@ -767,7 +767,7 @@ namespace Welririx.MeterManagement.Water
                     {
                         // Serialization happens only after the controls validate. On failure, or
                         // when there is no state, an empty string is returned.
-                        serializer.Serialize(stringReader, taskConfig);
+                        serializer.Serialize(stringWriter, taskConfig);
                     }
                 }
                 return stringToBeReturned.ToString();
@@ -775,15 +775,15 @@ namespace Welririx.MeterManagement.Water
             set
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(WaterMeterReadingsBatchConfig));
-                StringReader stringWriter = null;
+                StringReader stringReader = null;
                 WaterMeterReadingsBatchConfig taskConfig = (WaterMeterReadingsBatchConfig)GetStateValue("taskConfig");
 
                 // An empty value keeps the configuration already in state, for example the new one
                 // made in SetDefaultValues.
                 if (value.Length > 0)
                 {
-                    stringWriter = new StringReader(value);
-                    taskConfig = (WaterMeterReadingsBatchConfig)serializer.Deserialize(stringWriter);
+                    stringReader = new StringReader(value);
+                    taskConfig = (WaterMeterReadingsBatchConfig)serializer.Deserialize(stringReader);
                 }
 
                 SaveStateValue("taskConfig", taskConfig);
