@@ -125,14 +125,14 @@ namespace Welririx.MeterManagement.Water
             // InitialLoad reads whatever is in state when it fills the controls.
             SaveStateValue("taskConfig", oTaskConfig);
             // Adds Route component
-            IRoute oMeter = (IRoute)NewComponent(
+            IRoute oRoute = (IRoute)NewComponent(
                 "Welririx.MeterManagement.Water.Route", CurrentUser);
 
             // Checks if route component is valid
-            if (oMeter != null)
+            if (oRoute != null)
             {
                 //Adds Route component
-                CompList.Add(oMeter, "Route");
+                CompList.Add(oRoute, "Route");
             }
             else
             {
@@ -614,7 +614,7 @@ namespace Welririx.MeterManagement.Water
             Result result = Result.Success;
 
             // Extract values from controls
-            IRoute oMeter = (IRoute)CompList.GetByID("Route");
+            IRoute oRoute = (IRoute)CompList.GetByID("Route");
             object routeValue = GetControlValueContaining(m_ROUTE);
             object cycleValue = GetControlValueContaining(m_CYCLE);
             // Check if controls are found
@@ -624,7 +624,7 @@ namespace Welririx.MeterManagement.Water
                 result += new Result(this, 3, ResultSeverity.Error, "Controls are not found in OnClickSearch");
             }
             // Check if route object is present
-            if (oMeter == null)
+            if (oRoute == null)
             {
                 result += new Result(this, 1, ResultSeverity.Error, "Route object is null in OnClickSearch");
             }
