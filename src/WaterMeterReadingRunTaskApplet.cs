@@ -136,7 +136,7 @@ namespace Welririx.MeterManagement.Water
             }
             else
             {
-                result += new Result(this, 1, ResultSeverity.Error, "Failed to create objects in InitialLoad().");
+                result += new Result(this, ResultCodesApplet.NULLObject, ResultSeverity.Error, "Failed to create objects in InitialLoad().");
             }
             return result;
         }
@@ -255,7 +255,7 @@ namespace Welririx.MeterManagement.Water
             }
             else
             {
-                result += new Result(this, 3, ResultSeverity.Error, "Cycle control not found in OnChangeCycle");
+                result += new Result(this, ResultCodesApplet.NOTFOUNDControl, ResultSeverity.Error, "Cycle control not found in OnChangeCycle");
             }
 
             return result;
@@ -457,7 +457,7 @@ namespace Welririx.MeterManagement.Water
                 }
                 else
                 {
-                    result += new Result(this, 1, ResultSeverity.Error, "Route object is null in PopulteCompareOptionsDropDown");
+                    result += new Result(this, ResultCodesApplet.NULLObject, ResultSeverity.Error, "Route object is null in PopulteCompareOptionsDropDown");
                 }
 
                 if (result.IsSuccess)
@@ -621,12 +621,12 @@ namespace Welririx.MeterManagement.Water
             if ((routeValue == null ||
                 cycleValue == null))
             {
-                result += new Result(this, 3, ResultSeverity.Error, "Controls are not found in OnClickSearch");
+                result += new Result(this, ResultCodesApplet.NOTFOUNDControl, ResultSeverity.Error, "Controls are not found in OnClickSearch");
             }
             // Check if route object is present
             if (oRoute == null)
             {
-                result += new Result(this, 1, ResultSeverity.Error, "Route object is null in OnClickSearch");
+                result += new Result(this, ResultCodesApplet.NULLObject, ResultSeverity.Error, "Route object is null in OnClickSearch");
             }
             if (result.IsSuccess == true)
             {
