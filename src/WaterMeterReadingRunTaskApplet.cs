@@ -220,7 +220,7 @@ namespace Welririx.MeterManagement.Water
                                 //Set cycle drop down to the selected cycle and populate the route drop down
 
                                 result += SetControlValueContaining(m_CYCLE, cycleCode);
-                                result += PopulateRouteDropDown(Converter.CastToString(cycleCode));
+                                result += PopulateRouteDropDown(cycleCode);
                             }
                         }
                     }
